@@ -357,7 +357,7 @@ namespace SpiderMonkey
         /// address as a root is identified by its the address of the cell which
         /// stores the GC thing.
         /// </summary>
-        [JSApiMethod("mozjs", "JS_RemoveObjectRoot", "?JS_RemoveObjectRoot@@YAXPAUJSContext@@PAPAVJSObject@@@Z", "?JS_RemoveObjectRoot@@YAXPEAUJSContext@@PEAPEAVJSObject@@@Z", "_Z21JS_RemoveObjectRootRTP9JSRuntimePP8JSObject")]
+        [JSApiMethod("mozjs", "JS_RemoveObjectRoot", "?JS_RemoveObjectRoot@@YAXPAUJSContext@@PAPAVJSObject@@@Z", "?JS_RemoveObjectRoot@@YAXPEAUJSContext@@PEAPEAVJSObject@@@Z", "_Z19JS_RemoveObjectRootP9JSContextPP8JSObject")]
         JSBool JS_RemoveObjectRoot(HandleRef cx, IntPtr p);
 
         /// <summary>

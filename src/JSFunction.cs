@@ -8,7 +8,7 @@ namespace SpiderMonkey
     /// Base for functions callable from script; holds the managed callback and the native
     /// trampoline delegate.
     /// </summary>
-    public abstract class JSFunctionBase : JSObject
+    public abstract partial class JSFunctionBase : JSObject
     {
         private NativeFunction _function;
         private JSNative _native;
@@ -400,7 +400,7 @@ namespace SpiderMonkey
             if (!funcObj.IsFunction)
                 throw new ArgumentOutOfRangeException();
 
-            IntPtr ptr = JSApi.Instance.JS_ValueToFunction(funcObj.Handle, funcObj.ToValue());
+            IntPtr ptr = JSApi.Instance.JS_ValueToFunction(funcObj.Context.Handle, funcObj.ToValue());
 
             if (ptr == IntPtr.Zero)
                 throw new SpiderMonkeyException();

@@ -19,6 +19,7 @@ namespace SpiderMonkey
         {
             _array = array;
             _context = context;
+            AssignHandle(array, true);
         }
 
         public int Length { get { return Marshal.ReadInt32(_array); } }

@@ -38,7 +38,7 @@ namespace SpiderMonkey
             public SharedJSFunctionImpl(string name, NativeFunction function, int argCount, JSFunctionFlags flags)
                 :base(name,function)
             {
-                if(_argCount<0) throw new ArgumentOutOfRangeException("argCount");
+                if(argCount<0) throw new ArgumentOutOfRangeException("argCount");
                 _argCount = argCount;
 
                 _flags = flags;

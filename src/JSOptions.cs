@@ -1,0 +1,23 @@
+using System;
+
+namespace SpiderMonkey
+{
+    [Flags]
+    public enum JSOptions : uint
+    {
+        JSOPTION_EXTRA_WARNINGS = 0x1,
+        JSOPTION_WERROR = 0x2,
+        JSOPTION_VAROBJFIX = 0x4,
+        JSOPTION_PRIVATE_IS_NSISUPPORTS = 0x8,
+        JSOPTION_COMPILE_N_GO = 0x10,
+        JSOPTION_DONT_REPORT_UNCAUGHT = 0x100,
+        JSOPTION_NO_SCRIPT_RVAL = 0x1000,
+        JSOPTION_UNROOTED_GLOBAL = 0x2000,
+        JSOPTION_BASELINE = 0x4000,
+        JSOPTION_PCCOUNT = 0x8000,
+        JSOPTION_TYPE_INFERENCE = 0x10000,
+        JSOPTION_STRICT_MODE = 0x20000,
+        JSOPTION_ION = 0x40000,
+        JSOPTION_ASMJS = 0x80000
+    }
+}

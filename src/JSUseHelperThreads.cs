@@ -1,0 +1,8 @@
+namespace SpiderMonkey
+{
+    public enum JSUseHelperThreads
+    {
+        NoHelperThreads = 0,
+        UseHelperThreads = 1
+    }
+}
