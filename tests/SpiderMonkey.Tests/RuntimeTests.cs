@@ -1,0 +1,77 @@
+using System;
+using System.Linq;
+using Xunit;
+
+namespace SpiderMonkey.Tests
+{
+    public class RuntimeTests : EngineTest
+    {
+        [Fact]
+        public void BindsEveryEntryPoint()
+        {
+            Assert.StartsWith("JavaScript-C", JSApi.Instance.JS_GetImplementationVersion());
+        }
+
+        [Fact]
+        public void RuntimeListsItsContexts()
+        {
+            Assert.Same(Context, Runtime.Contexts.Single());
+            using (var second = JSContext.Create(Runtime, JSClass.GlobalClass))
+            {
+                Assert.Equal(new JSContextBase[] { Context, second }, Runtime.Contexts.ToArray());
+                Assert.Same(Runtime, second.Runtime);
+            }
+            Assert.Same(Context, Runtime.Contexts.Single());
+            Assert.Throws<ArgumentNullException>(() => JSContext.Create(null, JSClass.GlobalClass));
+            Assert.Throws<ArgumentNullException>(() => JSContext.Create(Runtime, null));
+        }
+
+        [Fact]
+        public void ContextHasStandardClassesAndKeepsItsSettings()
+        {
+            Assert.Equal(2, Context.EvaluateScript("Math.max(1, 2)"));
+            Assert.Equal("{\"a\":1}", Context.EvaluateScript("JSON.stringify({a: 1})"));
+            Assert.Equal(Context.GlobalObject.NativeHandle, ((JSObject)Context.EvaluateScript("this")).NativeHandle);
+
+            Context.Options = JSOptions.JSOPTION_VAROBJFIX | JSOptions.JSOPTION_STRICT_MODE;
+            Assert.Equal(JSOptions.JSOPTION_VAROBJFIX | JSOptions.JSOPTION_STRICT_MODE, Context.Options);
+            Context.PrivateData = new IntPtr(42);
+            Assert.Equal(new IntPtr(42), Context.PrivateData);
+            Assert.False(Context.IsBusy);
+        }
+
+        [Fact]
+        public void RootedValuesSurviveCollection()
+        {
+            var obj = (JSObject)Context.EvaluateScript("({x: 5})");
+            var str = new JSString("rooted", Context);
+            using (var value = new Rooted<JSVal>(Context, JSVal.Create("value", Context)))
+            using (var objRoot = new Rooted<JSObject>(Context, obj))
+            using (var strRoot = new Rooted<JSString>(Context, str))
+            {
+                Context.EvaluateScript("var garbage = []; for (var i = 0; i < 100000; i++) garbage.push({i: i}); garbage = null;");
+                JSGC.Collect(Context);
+                JSGC.Collect(Context, GCCollectionMode.Forced);
+                JSGC.Collect(Context, GCCollectionMode.Optimized);
+                JSGC.Collect(Context, GCCollectionMode.Default);
+                Assert.Equal("value", value.Instance.ToObject(Context));
+                Assert.Equal(5, ((JSObject)objRoot).Get("x"));
+                Assert.Equal("rooted", strRoot.Instance.ToString());
+                value.Dispose();
+            }
+            JSGC.Collect(Context);
+            Assert.Throws<ArgumentOutOfRangeException>(() => new Rooted<string>(Context, "not engine data"));
+            Assert.Throws<ArgumentNullException>(() => JSGC.Collect(null, GCCollectionMode.Forced));
+        }
+
+        [Fact]
+        public void StringRoundTripsThroughScript()
+        {
+            var str = new JSString(".NET text \u00e9\u4e16", Context);
+            Assert.Equal(".NET text \u00e9\u4e16", str.ToString());
+            Assert.Equal(".NET text \u00e9\u4e16", (string)str);
+            Context.EvaluateScript("function describe(s) { return typeof s + ' ' + s.length; }");
+            Assert.Equal("string 12", Context.CallFunction("describe", null, str.ToValue()));
+        }
+    }
+}
