@@ -265,7 +265,7 @@ namespace SpiderMonkey
                 JSVal[] jsargs = new JSVal[args.Length];
                 // A single JSVal[] argument is passed through unchanged instead of being converted
                 // as one value.
-                if (args.Length == 1 && args[0].GetType() == typeof(JSVal[]))
+                if (args.Length == 1 && args[0] is JSVal[])
                 {
                     jsargs = (JSVal[])(args[0]);
                 }
@@ -309,7 +309,7 @@ namespace SpiderMonkey
         // JS -> .NET
         public static JSFunction Declare(string name, Delegate function, JSObject obj, JSContextBase context, int argCount, JSFunctionFlags flags)
         {
-            return DeclareInternal(name, function, obj, context, argCount, (uint)flags, false);
+            return DeclareInternal(name, function, obj, context, argCount, (uint)flags, true);
         }
 
         // JS -> .NET
@@ -346,7 +346,8 @@ namespace SpiderMonkey
                         }
                         catch (Exception e)
                         {
-                            callingContext.ThrowException(e);
+                            // Invoke wraps what the method throws; script sees the method's own exception.
+                            callingContext.ThrowException(e is TargetInvocationException ? e.InnerException : e);
                             ret = JSVal.Undefined;
                             return false;
                         }
