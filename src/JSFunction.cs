@@ -128,7 +128,9 @@ namespace SpiderMonkey
                         Array array = Array.CreateInstance(elementType, (arguments.Length - num) + 1);
                         for (int i = array.Length - 1; i >= 0; i--)
                         {
-                            array.SetValue(Convert.ChangeType(arguments[i + index], elementType), i);
+                            // As in CopyAndCastArguments, only IConvertible values are converted.
+                            object value = arguments[i + index];
+                            array.SetValue(value is IConvertible ? Convert.ChangeType(value, elementType) : value, i);
                         }
                         target[index] = array;
                     }

@@ -10,6 +10,7 @@ namespace SpiderMonkey.Tests
         static string Greet(string name, string greeting = "hello") { return greeting + " " + name; }
         static string Pair(double x, int y) { return x + "/" + y; }
         static string Count(string prefix, params int[] values) { return prefix + values.Length + ":" + values.Sum(); }
+        static string Kinds(params object[] values) { return string.Join(",", values.Select(v => v == null ? "null" : v.GetType().Name)); }
         static int Fail(int code) { throw new InvalidOperationException("failed with " + code); }
 
         [Fact]
@@ -59,6 +60,7 @@ namespace SpiderMonkey.Tests
             Keep(Context.DefineFunction(Context.GlobalObject, "greet", new Func<string, string, string>(Greet), 0));
             Keep(Context.DefineFunctionAsProperty(Context.GlobalObject, "pair", new Func<double, int, string>(Pair), 0, JSPropertyAttributes.JSPROP_ENUMERATE));
             Keep(JSFunction.Declare("count", new Func<string, int[], string>(Count), Context.GlobalObject, Context, 1, 0));
+            Keep(Context.DefineFunction(Context.GlobalObject, "kinds", new Func<object[], string>(Kinds), 0));
             var recorded = new List<string>();
             Keep(Context.DefineFunction(Context.GlobalObject, "record", new Action<string>(recorded.Add), 0));
 
@@ -68,6 +70,7 @@ namespace SpiderMonkey.Tests
             Assert.Equal("3/7", Context.EvaluateScript("pair(3, '7')"));
             Assert.Equal("n3:6", Context.EvaluateScript("count('n', 1, 2, 3)"));
             Assert.Equal("n0:0", Context.EvaluateScript("count('n')"));
+            Assert.Equal("Int32,String,JSObject,null", Context.EvaluateScript("kinds(1, 'a', {}, null)"));
             Assert.Equal("undefined", Context.EvaluateScript("typeof record('x')"));
             Assert.Equal(new[] { "x" }, recorded);
         }
