@@ -32,6 +32,8 @@ namespace SpiderMonkey.Tests
             Assert.Equal(2, Context.EvaluateScript("Math.max(1, 2)"));
             Assert.Equal("{\"a\":1}", Context.EvaluateScript("JSON.stringify({a: 1})"));
             Assert.Equal(Context.GlobalObject.NativeHandle, ((JSObject)Context.EvaluateScript("this")).NativeHandle);
+            using (var sandbox = JSContext.Create(Runtime, new JSClass("sandbox", JSClass.GlobalFlags)))
+                Assert.Equal(3, sandbox.EvaluateScript("Math.max(1, 3)"));
 
             Context.Options = JSOptions.JSOPTION_VAROBJFIX | JSOptions.JSOPTION_STRICT_MODE;
             Assert.Equal(JSOptions.JSOPTION_VAROBJFIX | JSOptions.JSOPTION_STRICT_MODE, Context.Options);
