@@ -22,12 +22,7 @@ namespace SpiderMonkey
         private IntPtr _class;
         private IntPtr _name;
         // The hooks are handed to the engine as function pointers, so they live as long as the class.
-        private JSPropertyOp _addProperty, _getProperty;
-        private JSDeletePropertyOp _delProperty;
-        private JSStrictPropertyOp _setProperty;
-        private JSEnumerateOp _enumerate;
-        private JSResolveOp _resolve;
-        private JSConvertOp _convert;
+        private Delegate[] _hooks;
 
         public JSClass(string name, uint flags)
         {
@@ -35,22 +30,20 @@ namespace SpiderMonkey
                 throw new ArgumentNullException("name");
 
             IJSApi api = JSApi.Instance;
-            _addProperty = api.JS_PropertyStub;
-            _delProperty = api.JS_DeletePropertyStub;
-            _getProperty = api.JS_PropertyStub;
-            _setProperty = api.JS_StrictPropertyStub;
-            _enumerate = api.JS_EnumerateStub;
-            _resolve = api.JS_ResolveStub;
-            _convert = api.JS_ConvertStub;
+            _hooks = new Delegate[]
+            {
+                (JSPropertyOp)api.JS_PropertyStub, (JSDeletePropertyOp)api.JS_DeletePropertyStub,
+                (JSPropertyOp)api.JS_PropertyStub, (JSStrictPropertyOp)api.JS_StrictPropertyStub,
+                (JSEnumerateOp)api.JS_EnumerateStub, (JSResolveOp)api.JS_ResolveStub, (JSConvertOp)api.JS_ConvertStub
+            };
 
             _name = Marshal.StringToHGlobalAnsi(name);
             _class = Marshal.AllocHGlobal(StructSize);
             Marshal.Copy(new byte[StructSize], 0, _class, StructSize);
             Marshal.WriteIntPtr(_class, 0, _name);
             Marshal.WriteInt32(_class, IntPtr.Size, (int)flags);
-            Delegate[] hooks = { _addProperty, _delProperty, _getProperty, _setProperty, _enumerate, _resolve, _convert };
-            for (int i = 0; i < hooks.Length; i++)
-                Marshal.WriteIntPtr(_class, (2 + i) * IntPtr.Size, Marshal.GetFunctionPointerForDelegate(hooks[i]));
+            for (int i = 0; i < _hooks.Length; i++)
+                Marshal.WriteIntPtr(_class, (2 + i) * IntPtr.Size, Marshal.GetFunctionPointerForDelegate(_hooks[i]));
         }
 
         /// <summary>
