@@ -271,14 +271,12 @@ int16_t exnType24(int16_t exnType) {
 void report(Context *c, const char *message, const JSErrorReport *r, uint32_t flags) {
   if (!c->reporter) return;
   Report24 rep = {};
-  std::u16string ucmessage = utf16(message), ucline;
+  std::u16string ucmessage = utf16(r && r->message() ? r->message().c_str() : message), ucline;
   std::string line;
   rep.flags = flags;
   rep.errorNumber = JSMSG_USER_DEFINED_ERROR;
   rep.ucmessage = ucmessage.c_str();
   if (r) {
-    if (r->message()) ucmessage = utf16(r->message().c_str());
-    rep.ucmessage = ucmessage.c_str();
     rep.filename = r->filename;
     rep.lineno = r->lineno;
     rep.column = r->column;
