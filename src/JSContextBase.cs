@@ -57,17 +57,18 @@ namespace SpiderMonkey
         /// </summary>
         public void ThrowException(Exception exception)
         {
-            ThrowError(exception.Message);
+            ThrowError("{0}", exception.Message);
         }
 
         /// <summary>
         /// The text is passed through String.Format, so a message containing braces with no args
-        /// still gets parsed as a format string and can throw FormatException.
+        /// still gets parsed as a format string and can throw FormatException. JS_ReportError reads
+        /// its text as a printf format, so '%' is doubled.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void ThrowError(string format, params object[] args)
         {
-            JSApi.Instance.JS_ReportError(Handle, String.Format(format, args));
+            JSApi.Instance.JS_ReportError(Handle, String.Format(format, args).Replace("%", "%%"));
         }
 
         /// <summary>

@@ -12,6 +12,7 @@ namespace SpiderMonkey.Tests
         static string Count(string prefix, params int[] values) { return prefix + values.Length + ":" + values.Sum(); }
         static string Kinds(params object[] values) { return string.Join(",", values.Select(v => v == null ? "null" : v.GetType().Name)); }
         static int Fail(int code) { throw new InvalidOperationException("failed with " + code); }
+        static void FailWith(string message) { throw new InvalidOperationException(message); }
 
         [Fact]
         public void NativeFunctionIsCalledFromScript()
@@ -85,6 +86,9 @@ namespace SpiderMonkey.Tests
             }, 0, 0));
             Assert.Equal("Error: failed with 3", Context.EvaluateScript("try { fail(3) } catch (e) { String(e) }"));
             Assert.Equal("native failed", Context.EvaluateScript("try { failNative() } catch (e) { e.message }"));
+            // A message is text, neither a .NET format nor a printf format.
+            Keep(Context.DefineFunction(Context.GlobalObject, "failWith", new Action<string>(FailWith), 0));
+            Assert.Equal("{0} at 100%d", Context.EvaluateScript("try { failWith('{0} at 100%d') } catch (e) { e.message }"));
             Assert.Empty(Errors);
 
             Assert.Throws<SpiderMonkeyException>(() => Context.EvaluateScript("fail(4)"));
