@@ -342,7 +342,7 @@ namespace SpiderMonkey
         /// <summary>
         /// Add a root given the address of a string pointer. Return false on error.
         /// </summary>
-        [JSApiMethod("mozjs", "JS_AddRemoveRoot", "?JS_AddStringRoot@@YAHPAUJSContext@@PAPAVJSString@@@Z", "?JS_AddStringRoot@@YAHPEAUJSContext@@PEAPEAVJSString@@@Z", "_Z16JS_AddStringRootP9JSContextPP8JSString")]
+        [JSApiMethod("mozjs", "JS_AddStringRoot", "?JS_AddStringRoot@@YAHPAUJSContext@@PAPAVJSString@@@Z", "?JS_AddStringRoot@@YAHPEAUJSContext@@PEAPEAVJSString@@@Z", "_Z16JS_AddStringRootP9JSContextPP8JSString")]
         JSBool JS_AddStringRoot(HandleRef cx, IntPtr p);
 
         /// <summary>
@@ -358,7 +358,7 @@ namespace SpiderMonkey
         /// stores the GC thing.
         /// </summary>
         [JSApiMethod("mozjs", "JS_RemoveObjectRoot", "?JS_RemoveObjectRoot@@YAXPAUJSContext@@PAPAVJSObject@@@Z", "?JS_RemoveObjectRoot@@YAXPEAUJSContext@@PEAPEAVJSObject@@@Z", "_Z19JS_RemoveObjectRootP9JSContextPP8JSObject")]
-        JSBool JS_RemoveObjectRoot(HandleRef cx, IntPtr p);
+        void JS_RemoveObjectRoot(HandleRef cx, IntPtr p);
 
         /// <summary>
         /// Pairs with JS_AddStringRoot. Pass exactly the address that was rooted, since a root is
@@ -366,14 +366,14 @@ namespace SpiderMonkey
         /// and alive until this call.
         /// </summary>
         [JSApiMethod("mozjs", "JS_RemoveStringRoot", "?JS_RemoveStringRoot@@YAXPAUJSContext@@PAPAVJSString@@@Z", "?JS_RemoveStringRoot@@YAXPEAUJSContext@@PEAPEAVJSString@@@Z", "_Z19JS_RemoveStringRootP9JSContextPP8JSString")]
-        JSBool JS_RemoveStringRoot(HandleRef cx, IntPtr p);
+        void JS_RemoveStringRoot(HandleRef cx, IntPtr p);
 
         /// <summary>
         /// Pairs with JS_AddValueRoot, with the same rule: the address passed here must be the one
         /// that was added, and it must stay pinned until removal.
         /// </summary>
         [JSApiMethod("mozjs", "JS_RemoveValueRoot", "?JS_RemoveValueRoot@@YAXPAUJSContext@@PAVValue@JS@@@Z", "?JS_RemoveValueRoot@@YAXPEAUJSContext@@PEAVValue@JS@@@Z", "_Z18JS_RemoveValueRootP9JSContextPN2JS5ValueE")]
-        JSBool JS_RemoveValueRoot(HandleRef cx, IntPtr p);
+        void JS_RemoveValueRoot(HandleRef cx, IntPtr p);
 
         /// <summary>
         /// Infallible API to visit compartments, used by memory reporters.

@@ -195,9 +195,9 @@ EXPORT void JS_MaybeGC(JSContext *cx) { sm_MaybeGC(cx); }
 EXPORT JSBool JS_AddObjectRoot(JSContext *cx, JSObject **rp) { return sm_AddRoot(cx, rp, 0); }
 EXPORT JSBool JS_AddValueRoot(JSContext *cx, JS::Value *vp) { return sm_AddRoot(cx, vp, 1); }
 EXPORT JSBool JS_AddStringRoot(JSContext *cx, JSString **rp) { return sm_AddRoot(cx, rp, 2); }
-EXPORT JSBool JS_RemoveObjectRoot(JSContext *, JSObject **rp) { return sm_RemoveRoot(rp); }
-EXPORT JSBool JS_RemoveValueRoot(JSContext *, JS::Value *vp) { return sm_RemoveRoot(vp); }
-EXPORT JSBool JS_RemoveStringRoot(JSContext *, JSString **rp) { return sm_RemoveRoot(rp); }
+EXPORT void JS_RemoveObjectRoot(JSContext *, JSObject **rp) { sm_RemoveRoot(rp); }
+EXPORT void JS_RemoveValueRoot(JSContext *, JS::Value *vp) { sm_RemoveRoot(vp); }
+EXPORT void JS_RemoveStringRoot(JSContext *, JSString **rp) { sm_RemoveRoot(rp); }
 EXPORT void JS_IterateCompartments(JSRuntime *, void *, JSIterateCompartmentCallback) {}
 
 /* Objects and properties */
