@@ -293,7 +293,7 @@ namespace SpiderMonkey.Interop
             LocalBuilder totalSizeOfPtr = mtGen.DeclareLocal(typeof(int));
             // Consumes the array left on the stack by LoadArg to find its element type's unmanaged
             // size. totalSizeOfPtr holds the size of one element.
-            mtGen.Emit(OpCodes.Callvirt, typeof(Type).GetMethod("GetType", Type.EmptyTypes));
+            mtGen.Emit(OpCodes.Callvirt, typeof(object).GetMethod("GetType", Type.EmptyTypes));
             mtGen.Emit(OpCodes.Callvirt, typeof(Type).GetMethod("GetElementType"));
             mtGen.Emit(OpCodes.Call, typeof(Marshal).GetMethod("SizeOf", new Type[] { typeof(Type) }));
             mtGen.Emit(OpCodes.Stloc, totalSizeOfPtr);
