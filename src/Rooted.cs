@@ -109,7 +109,8 @@ namespace SpiderMonkey
 
         ~Rooted()
         {
-            Dispose();
+            // Not Dispose: the engine may be called only on its own thread, and the context may be
+            // gone. The slot stays rooted, and allocated, until the runtime is destroyed.
         }
 
         public static implicit operator T(Rooted<T> rooted)

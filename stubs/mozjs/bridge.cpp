@@ -97,7 +97,7 @@ struct Root {
 
 thread_local Engine *tEngine = nullptr;
 bool gInitialized = false, gShutDown = false;
-std::mutex gLock;  // guards gRoots, which the finalizer thread also changes, and gClasses
+std::mutex gLock;  // guards gRoots, which the engines of every thread share, and gClasses
 std::unordered_map<void *, Root> gRoots;
 std::map<std::string, JSClass *> gClasses;
 
