@@ -20,10 +20,6 @@ namespace SpiderMonkey.Interop
 
         public static T Create<T>() where T : class
         {
-            // Once the dynamic assembly is saved, no new stub types can be defined.
-            if (InteropAssemblyBuilder.Instance.IsSaved)
-                throw new ArgumentOutOfRangeException(string.Format("The interface {0} must be public.", typeof(T).FullName));
-
             try
             {
                 // The dll map is loaded only for the time of building, because AddMethod resolves
@@ -64,6 +60,7 @@ namespace SpiderMonkey.Interop
 
         private void CreateType()
         {
+            // Once the dynamic assembly is saved, no new stub types can be defined.
             if (InteropAssemblyBuilder.Instance.IsSaved)
                 throw new InvalidOperationException();
 
