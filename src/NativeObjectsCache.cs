@@ -62,7 +62,7 @@ namespace SpiderMonkey
                 var lc = rwl.UpgradeToWriterLock(-1);
                 try {
                     // Because cache is flushed from time to time we have to check weak reference again.
-                    if (objects != null && objects.TryGetValue(handle, out wr)) {
+                    if (_cache.TryGetValue(baseType, out objects) && objects.TryGetValue(handle, out wr)) {
                         instance = (T)wr.Target;
                         if (instance != null && !instance.IsDisposed) return instance;
                     }
