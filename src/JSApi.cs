@@ -9,11 +9,13 @@ namespace SpiderMonkey
     {
         public const string SPIDERMONKEY = "mozjs";
 
-        private static IJSApi _instance;
+        private static volatile IJSApi _instance;
+        private static readonly object syncRoot = new object();
         /// <summary>
-        /// Built on first use from the IJSApi interface and reused afterwards.
+        /// Built on first use from the IJSApi interface and reused afterwards. The lock keeps
+        /// threads that use it first at once from building it together.
         /// </summary>
-        public static IJSApi Instance { get { if (_instance == null) _instance = InteropBuilder.Create<IJSApi>(); return _instance; } }
+        public static IJSApi Instance { get { if (_instance == null) lock (syncRoot) if (_instance == null) _instance = InteropBuilder.Create<IJSApi>(); return _instance; } }
 
         /// <summary>
         /// Throws even when no exception is pending, unless suppressException is true. A pending

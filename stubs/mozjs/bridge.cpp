@@ -97,7 +97,7 @@ struct Root {
 
 thread_local Engine *tEngine = nullptr;
 bool gInitialized = false, gShutDown = false;
-std::mutex gLock;  // guards gRoots, which the engines of every thread share, and gClasses
+std::mutex gLock;  // guards gRoots, which the engines of every thread share, gClasses and JS_Init
 std::unordered_map<void *, Root> gRoots;
 std::map<std::string, JSClass *> gClasses;
 
@@ -404,11 +404,14 @@ bool toArgs(JSContext *cx, unsigned argc, const uint64_t *argv, JS::RootedValueV
 extern "C" {
 
 void *sm_NewRuntime(uint32_t maxbytes) {
-  if (gShutDown) return nullptr;
-  if (!gInitialized) {
-    if (!JS_Init()) return nullptr;
-    gInitialized = true;
-    atexit(shutDownAtExit);
+  {
+    std::lock_guard<std::mutex> lock(gLock);  // threads may make their first runtimes at once
+    if (gShutDown) return nullptr;
+    if (!gInitialized) {
+      if (!JS_Init()) return nullptr;
+      gInitialized = true;
+      atexit(shutDownAtExit);
+    }
   }
   Engine *e = tEngine;
   if (!e) {

@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using Xunit;
 
 namespace SpiderMonkey.Tests
@@ -10,6 +12,44 @@ namespace SpiderMonkey.Tests
         public void BindsEveryEntryPoint()
         {
             Assert.StartsWith("JavaScript-C", JSApi.Instance.JS_GetImplementationVersion());
+        }
+
+        [Fact]
+        public void ThreadsThatUseTheLibraryFirstAtOnceEachRunScript()
+        {
+            // JSApi.Instance is built once per application domain: in a new one, this is its first use.
+            var domain = AppDomain.CreateDomain("first use", null, AppDomain.CurrentDomain.SetupInformation);
+            try
+            {
+                domain.DoCallBack(EvaluateOnFourThreads);
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
+        }
+
+        static void EvaluateOnFourThreads()
+        {
+            var failures = new List<Exception>();
+            var threads = Enumerable.Range(0, 4).Select(i => new Thread(() =>
+            {
+                try
+                {
+                    using (var runtime = new JSRuntime(8 * 1024 * 1024))
+                    using (var context = JSContext.Create(runtime, JSClass.GlobalClass))
+                        if (!Equals(42, context.EvaluateScript("6 * 7")))
+                            throw new InvalidOperationException("6 * 7 is not 42");
+                }
+                catch (Exception e)
+                {
+                    lock (failures) failures.Add(e);
+                }
+            })).ToList();
+            threads.ForEach(thread => thread.Start());
+            threads.ForEach(thread => thread.Join());
+            if (failures.Count > 0)
+                throw new AggregateException(failures);
         }
 
         [Fact]
