@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
+using System.Text;
 using System.Threading;
 using SpiderMonkey.CustomMarshalers;
 
@@ -218,8 +219,8 @@ namespace SpiderMonkey
 
             using (new JSAutoCompartment(this))
             {
-                // The length passed is the UTF-16 char count, not a byte count.
-                result = JSApi.Instance.JS_EvaluateScript(Handle, GlobalObject.Handle, source, (uint)source.Length,
+                // The length is the byte count of the ANSI text that the source is marshalled to.
+                result = JSApi.Instance.JS_EvaluateScript(Handle, GlobalObject.Handle, source, (uint)Encoding.Default.GetByteCount(source),
                                                           "x-bogus://SpiderMonkey", 1,
                                                           out val);
                 if (result != JSBool.JS_TRUE)
@@ -237,7 +238,7 @@ namespace SpiderMonkey
             JSVal val;
             using (new JSAutoCompartment(this, thisObj))
             {
-                result = JSApi.Instance.JS_EvaluateScript(Handle, thisObj.Handle, source, (uint)source.Length,
+                result = JSApi.Instance.JS_EvaluateScript(Handle, thisObj.Handle, source, (uint)Encoding.Default.GetByteCount(source),
                                                           "x-bogus://SpiderMonkey", 1, out val);
 
                 if (result != JSBool.JS_TRUE)
@@ -287,7 +288,7 @@ namespace SpiderMonkey
             JSBool result;
             using (new JSAutoCompartment(this, thisObj))
             {
-                result = JSApi.Instance.JS_EvaluateScript(Handle, thisObj.Handle, source, (uint)source.Length, fileName,
+                result = JSApi.Instance.JS_EvaluateScript(Handle, thisObj.Handle, source, (uint)Encoding.Default.GetByteCount(source), fileName,
                                                           lineNumber, out val);
                 if (result != JSBool.JS_TRUE)
                     JSApi.ThrowPendingException(this);

@@ -12,6 +12,7 @@ namespace SpiderMonkey.Tests
             Assert.Equal(1.5, Context.EvaluateScript("3 / 2"));
             Assert.Equal(true, Context.EvaluateScript("1 < 2"));
             Assert.Equal("text", Context.EvaluateScript("'te' + 'xt'"));
+            Assert.Equal(10, Context.EvaluateScript("/* caf\u00e9 */ 10"));
             Assert.Null(Context.EvaluateScript("null"));
             Assert.Null(Context.EvaluateScript("undefined"));
             Assert.IsType<JSObject>(Context.EvaluateScript("({})"));
