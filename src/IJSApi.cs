@@ -314,7 +314,7 @@ namespace SpiderMonkey
         /// Returns the description of the provided type.
         /// </summary>
         [JSApiMethod("mozjs", "JS_GetTypeName", "?JS_GetTypeName@@YAPBDPAUJSContext@@W4JSType@@@Z", "?JS_GetTypeName@@YAPEBDPEAUJSContext@@W4JSType@@@Z", "_Z14JS_GetTypeNameP9JSContext6JSType")]
-        [return: MarshalAs(UnmanagedType.CustomMarshaler, MarshalType = "SpiderMonkey.CustomMarshalers.AnsiStringMarshaler")]
+        [return: MarshalAs(UnmanagedType.CustomMarshaler, MarshalType = "SpiderMonkey.CustomMarshalers.AnsiStringMarshaler", MarshalCookie = "const")]
         string JS_GetTypeName(HandleRef cx, JSType type);
 
         //
