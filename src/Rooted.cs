@@ -110,7 +110,7 @@ namespace SpiderMonkey
         ~Rooted()
         {
             // Not Dispose: the engine may be called only on its own thread, and the context may be
-            // gone. The slot stays rooted, and allocated, until the runtime is destroyed.
+            // gone. An undisposed slot stays rooted until its runtime is destroyed, and is not freed.
         }
 
         public static implicit operator T(Rooted<T> rooted)
