@@ -30,26 +30,26 @@ namespace SpiderMonkey
             {
                 // Lock-free add: retries until no other thread replaced the delegate between
                 // reading it and swapping in the combined one.
-                EventHandler<JSErrorEventArgs> errorReportHandler = _error;
-                EventHandler<JSErrorEventArgs> eventHandler;
+                EventHandler<JSErrorEventArgs> current = _error;
+                EventHandler<JSErrorEventArgs> expected;
                 do
                 {
-                    eventHandler = errorReportHandler;
-                    EventHandler<JSErrorEventArgs> value2 = (EventHandler<JSErrorEventArgs>)Delegate.Combine(eventHandler, value);
-                    errorReportHandler = Interlocked.CompareExchange(ref _error, value2, eventHandler);
-                } while (errorReportHandler != eventHandler);
+                    expected = current;
+                    EventHandler<JSErrorEventArgs> combined = (EventHandler<JSErrorEventArgs>)Delegate.Combine(expected, value);
+                    current = Interlocked.CompareExchange(ref _error, combined, expected);
+                } while (current != expected);
             }
             remove
             {
                 // Same compare-and-swap loop as add, so a concurrent add or remove is never lost.
-                EventHandler<JSErrorEventArgs> errorReportHandler = _error;
-                EventHandler<JSErrorEventArgs> eventHandler;
+                EventHandler<JSErrorEventArgs> current = _error;
+                EventHandler<JSErrorEventArgs> expected;
                 do
                 {
-                    eventHandler = errorReportHandler;
-                    EventHandler<JSErrorEventArgs> value2 = (EventHandler<JSErrorEventArgs>)Delegate.Remove(eventHandler, value);
-                    errorReportHandler = Interlocked.CompareExchange(ref _error, value2, eventHandler);
-                } while (errorReportHandler != eventHandler);
+                    expected = current;
+                    EventHandler<JSErrorEventArgs> remaining = (EventHandler<JSErrorEventArgs>)Delegate.Remove(expected, value);
+                    current = Interlocked.CompareExchange(ref _error, remaining, expected);
+                } while (current != expected);
             }
         }
 
