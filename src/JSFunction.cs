@@ -52,9 +52,9 @@ namespace SpiderMonkey
         protected static void SetDefaultValues(object[] target, Type[] destinationTypes, ParameterInfo[] parameters,
             object[] arguments)
         {
-            int num = parameters.Length;
+            int parameterCount = parameters.Length;
             CopyAndCastArguments(arguments, target, destinationTypes, arguments.Length);
-            for (int i = arguments.Length; i < num; i++)
+            for (int i = arguments.Length; i < parameterCount; i++)
             {
                 ParameterInfo info = parameters[i];
                 if ((info.Attributes & ParameterAttributes.HasDefault) == ParameterAttributes.HasDefault)
@@ -106,26 +106,26 @@ namespace SpiderMonkey
         /// </summary>
         protected static object[] CreateParams(ParameterInfo[] parameters, object[] arguments)
         {
-            int num = parameters.Length;  // Number of parameters
-            object[] target = new object[num];
-            if (num != 0)
+            int parameterCount = parameters.Length;
+            object[] target = new object[parameterCount];
+            if (parameterCount != 0)
             {
-                Type[] destinationTypes = new Type[num];
+                Type[] destinationTypes = new Type[parameterCount];
                 for (int j = destinationTypes.Length - 1; j >= 0; j--)
                 {
                     destinationTypes[j] = parameters[j].ParameterType;
                 }
-                int index = num - 1;
+                int index = parameterCount - 1;
                 if (parameters[index].GetCustomAttributes(typeof(ParamArrayAttribute), false).Length > 0)
                 {
                     Type elementType = parameters[index].ParameterType.GetElementType();
 
-                    if (num <= arguments.Length)
+                    if (parameterCount <= arguments.Length)
                     {
                         CopyAndCastArguments(arguments, target, destinationTypes, target.Length - 1);
                         // Element count is the surplus past fixed parameters plus one, e.g. 3
                         // params with 5 arguments gives an array of 3.
-                        Array array = Array.CreateInstance(elementType, (arguments.Length - num) + 1);
+                        Array array = Array.CreateInstance(elementType, (arguments.Length - parameterCount) + 1);
                         for (int i = array.Length - 1; i >= 0; i--)
                         {
                             // As in CopyAndCastArguments, only IConvertible values are converted.
@@ -143,7 +143,7 @@ namespace SpiderMonkey
                         }
                     }
                 }
-                else if (num <= arguments.Length)
+                else if (parameterCount <= arguments.Length)
                 {
                     CopyAndCastArguments(arguments, target, destinationTypes, target.Length);
                 }
@@ -439,7 +439,7 @@ namespace SpiderMonkey
         public object Invoke(JSContextBase context, JSObject thisObj, params object[] args)
         {
             // Invoking through a different context than the one it was declared in is refused.
-            if ((IntPtr)Context.NativeHandle != context.NativeHandle)
+            if (Context.NativeHandle != context.NativeHandle)
                 throw new InvalidOperationException("Function not declared in this scope!");
 
             return InvokeInternal(context, thisObj, args);
