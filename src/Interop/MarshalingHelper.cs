@@ -128,22 +128,22 @@ namespace SpiderMonkey.Interop
                         if (marshaller == null || marshaller.Value == UnmanagedType.LPStr)
                         {
                             LocalBuilder tempLocal = mtGen.DeclareLocal(typeof(IntPtr), true);
-                            Label emptyIfLabel = mtGen.DefineLabel();
                             Label endIfLabel = mtGen.DefineLabel();
+                            Label elseLabel = mtGen.DefineLabel();
 
 
                             // A null string skips allocation and passes IntPtr.Zero. tempLocal is
                             // set on both paths, so FreeMemory sees zero and skips the free.
-                            mtGen.Emit(OpCodes.Brtrue_S, endIfLabel);
+                            mtGen.Emit(OpCodes.Brtrue_S, elseLabel);
 
                             // then
                             mtGen.Emit(OpCodes.Ldsfld, typeof(IntPtr).GetField("Zero"));
                             mtGen.Emit(OpCodes.Dup);
                             mtGen.Emit(OpCodes.Stloc, tempLocal);
-                            mtGen.Emit(OpCodes.Br_S, emptyIfLabel);
+                            mtGen.Emit(OpCodes.Br_S, endIfLabel);
 
                             // else
-                            mtGen.MarkLabel(endIfLabel);
+                            mtGen.MarkLabel(elseLabel);
                             // The argument is reloaded because Brtrue_S consumed the copy used for
                             // the null test.
                             InteropBuilder.LoadArg(mtGen, parameterIndex);
@@ -151,7 +151,7 @@ namespace SpiderMonkey.Interop
                             mtGen.Emit(OpCodes.Dup);
                             mtGen.Emit(OpCodes.Stloc, tempLocal);
 
-                            mtGen.MarkLabel(emptyIfLabel);
+                            mtGen.MarkLabel(endIfLabel);
                             ptrsFreeData.Add(tempLocal);
                         }
                         else
@@ -160,22 +160,22 @@ namespace SpiderMonkey.Interop
 
                     if (typeof(Delegate).IsAssignableFrom(param.ParameterType)) // if it's a delegate
                     {
-                        Label emptyIfLabel = mtGen.DefineLabel();
                         Label endIfLabel = mtGen.DefineLabel();
+                        Label elseLabel = mtGen.DefineLabel();
 
                         // A null delegate becomes IntPtr.Zero instead of a function pointer.
-                        mtGen.Emit(OpCodes.Brtrue_S, endIfLabel);
+                        mtGen.Emit(OpCodes.Brtrue_S, elseLabel);
 
                         // then
                         mtGen.Emit(OpCodes.Ldsfld, typeof(IntPtr).GetField("Zero"));
-                        mtGen.Emit(OpCodes.Br_S, emptyIfLabel);
+                        mtGen.Emit(OpCodes.Br_S, endIfLabel);
 
                         // else
-                        mtGen.MarkLabel(endIfLabel);
+                        mtGen.MarkLabel(elseLabel);
                         InteropBuilder.LoadArg(mtGen, parameterIndex);
                         mtGen.Emit(OpCodes.Call, typeof(Marshal).GetMethod("GetFunctionPointerForDelegate", new Type[] { typeof(Delegate) }));
 
-                        mtGen.MarkLabel(emptyIfLabel);
+                        mtGen.MarkLabel(endIfLabel);
                     }
 
                     if (param.ParameterType.IsArray)
@@ -290,13 +290,13 @@ namespace SpiderMonkey.Interop
         private void MarshalArrayToNative(int argIndex)
         {
             // Calculate structure size
-            LocalBuilder totalSizeOfPtr = mtGen.DeclareLocal(typeof(int));
-            // Consumes the array left on the stack by LoadArg to find its element type's unmanaged
-            // size. totalSizeOfPtr holds the size of one element.
+            LocalBuilder elementSize = mtGen.DeclareLocal(typeof(int));
+            // Consumes the array left on the stack by LoadArg to find the unmanaged size of one
+            // element.
             mtGen.Emit(OpCodes.Callvirt, typeof(object).GetMethod("GetType", Type.EmptyTypes));
             mtGen.Emit(OpCodes.Callvirt, typeof(Type).GetMethod("GetElementType"));
             mtGen.Emit(OpCodes.Call, typeof(Marshal).GetMethod("SizeOf", new Type[] { typeof(Type) }));
-            mtGen.Emit(OpCodes.Stloc, totalSizeOfPtr);
+            mtGen.Emit(OpCodes.Stloc, elementSize);
 
 
             // Allocate the pointer
@@ -304,7 +304,7 @@ namespace SpiderMonkey.Interop
             InteropBuilder.LoadArg(mtGen, argIndex);
             mtGen.Emit(OpCodes.Callvirt, typeof(Array).GetProperty("Length").GetGetMethod());
 
-            mtGen.Emit(OpCodes.Ldloc, totalSizeOfPtr);
+            mtGen.Emit(OpCodes.Ldloc, elementSize);
             // Element count times one element's unmanaged size. An empty array asks AllocHGlobal
             // for zero bytes.
             mtGen.Emit(OpCodes.Mul);
@@ -314,10 +314,10 @@ namespace SpiderMonkey.Interop
             this.ptrsFreeData.Add(ptrVariable);
 
 
-            // sizeof variable
-            LocalBuilder sizeOfPtr = mtGen.DeclareLocal(typeof(int));
+            // Offset of the next element in the block
+            LocalBuilder offset = mtGen.DeclareLocal(typeof(int));
             mtGen.Emit(OpCodes.Ldc_I4_0);
-            mtGen.Emit(OpCodes.Stloc, sizeOfPtr);
+            mtGen.Emit(OpCodes.Stloc, offset);
 
 
             // The Array enumerator
@@ -344,13 +344,13 @@ namespace SpiderMonkey.Interop
             mtGen.Emit(OpCodes.Callvirt, typeof(IEnumerator).GetProperty("Current").GetGetMethod());
 
             // Add already marshalled size to variable
-            mtGen.Emit(OpCodes.Ldloc, sizeOfPtr);
+            mtGen.Emit(OpCodes.Ldloc, offset);
             // The old offset stays on the stack for this element, while the advanced offset is
             // stored for the next one.
             mtGen.Emit(OpCodes.Dup);
-            mtGen.Emit(OpCodes.Ldloc, totalSizeOfPtr);
+            mtGen.Emit(OpCodes.Ldloc, elementSize);
             mtGen.Emit(OpCodes.Add);
-            mtGen.Emit(OpCodes.Stloc, sizeOfPtr);
+            mtGen.Emit(OpCodes.Stloc, offset);
 
             // add structure offset to ptr variable
             mtGen.Emit(OpCodes.Ldloc, ptrVariable);
