@@ -120,18 +120,16 @@ namespace SpiderMonkey.CustomMarshalers
 
         protected override unsafe string ConvertNativeToManaged(IntPtr pNativeData)
         {
-            int n = 0;
             byte* ptr = (byte*)pNativeData;
             // The string ends at the first zero byte. Native data must be zero-terminated, and an
             // embedded zero cuts the string short.
             while (*ptr != 0)
                 ++ptr;
-            n = (int)(ptr - (byte*)pNativeData);
+            int n = (int)(ptr - (byte*)pNativeData);
 
             byte[] data = new byte[n];
             Marshal.Copy(pNativeData, data, 0, n);
-            string s = System.Text.Encoding.UTF8.GetString(data);
-            return s;
+            return System.Text.Encoding.UTF8.GetString(data);
         }
 
         public static ICustomMarshaler GetInstance(string pstrCookie)
